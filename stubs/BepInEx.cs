@@ -8,7 +8,7 @@ namespace BepInEx
     [AttributeUsage(AttributeTargets.Class)]
     public class BepInPlugin : Attribute
     {
-        public BepInPlugin(string GUID, string Name, string Version) => this.Name = Name;
+        public BepInPlugin(string guid, string name, string version) => Name = name;
 
         public string Name { get; }
     }
@@ -19,7 +19,7 @@ namespace BepInEx
     {
         public enum DependencyFlags { HardDependency = 1, SoftDependency = 2 }
 
-        public BepInDependency(string DependencyGUID, DependencyFlags Flags = DependencyFlags.HardDependency)
+        public BepInDependency(string guid, DependencyFlags flags = DependencyFlags.HardDependency)
         {
         }
     }

@@ -44,7 +44,6 @@ namespace R2API
             baseSkins = info.BaseSkins,
             skinDefParams = new SkinDefParams
             {
-                name = info.Name + "Params",
                 rendererInfos = info.RendererInfos,
                 meshReplacements = info.MeshReplacements,
                 gameObjectActivations = info.GameObjectActivations,
