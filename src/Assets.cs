@@ -74,7 +74,7 @@ namespace BlitzEnforcer
             int[] map = names.Select(b =>
             {
                 if (!byName.TryGetValue(b, out int i))
-                    throw new System.Exception($"{name}: bone {b} not on {((Object)target).name}");
+                    throw new System.Exception($"{name}: bone {b} not on {target.name}");
                 return i;
             }).ToArray();
 
