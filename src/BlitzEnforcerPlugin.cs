@@ -69,7 +69,7 @@ namespace BlitzEnforcer
             Mesh shieldMesh = Assets.ReadSkinnedMesh("bz_shield.hkm", shield, bindposes);
             // The head mesh is read against the foot-light renderer's bones because it replaces
             // that renderer's mesh below; the shoulder lights are only hidden.
-            Mesh visorMesh = Assets.ReadSkinnedMesh("bz_head.hkm", foot, bindposes);
+            Mesh headMesh = Assets.ReadSkinnedMesh("bz_head.hkm", foot, bindposes);
 
             Material template = Load<Material>("RoR2/DLC4/Enforcer/matEnforcer2Body.mat");
 
@@ -86,7 +86,7 @@ namespace BlitzEnforcer
             shieldMat.SetColor("_EmColor", new Color(1f, 0.97f, 0.88f));
             shieldMat.SetFloat("_EmPower", 1.5f);
 
-            Material visorMat = Assets.MakeMaterial(template, "matBlitzHead",
+            Material headMat = Assets.MakeMaterial(template, "matBlitzHead",
                 Assets.ReadTexture("bz_head.png"), cutout: true);
 
             // Base skin 0 supplies everything this skin does not override, so the list must hold
@@ -108,7 +108,7 @@ namespace BlitzEnforcer
                     RendererInfo(body, bodyMat),
                     RendererInfo(p12, p12Mat),
                     RendererInfo(shield, shieldMat),
-                    RendererInfo(foot, visorMat),
+                    RendererInfo(foot, headMat),
                 },
 
                 MeshReplacements = new SkinDefParams.MeshReplacement[]
@@ -116,7 +116,7 @@ namespace BlitzEnforcer
                     new SkinDefParams.MeshReplacement { renderer = body, mesh = bodyMesh },
                     new SkinDefParams.MeshReplacement { renderer = p12, mesh = p12Mesh },
                     new SkinDefParams.MeshReplacement { renderer = shield, mesh = shieldMesh },
-                    new SkinDefParams.MeshReplacement { renderer = foot, mesh = visorMesh },
+                    new SkinDefParams.MeshReplacement { renderer = foot, mesh = headMesh },
                 },
 
                 GameObjectActivations = new SkinDefParams.GameObjectActivation[]
