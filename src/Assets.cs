@@ -110,7 +110,7 @@ namespace BlitzEnforcer
             var mesh = new Mesh { name = Path.GetFileNameWithoutExtension(name) };
             // 16-bit indices address at most 65535 vertices; the format must be switched before
             // vertices are assigned.
-            if (vc > 65535) mesh.indexFormat = UnityEngine.Rendering.IndexFormat.UInt32;
+            if (vc > ushort.MaxValue) mesh.indexFormat = UnityEngine.Rendering.IndexFormat.UInt32;
             mesh.vertices = vertices;
             mesh.normals = normals;
             mesh.uv = uvs;
