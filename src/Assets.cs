@@ -187,8 +187,7 @@ namespace BlitzEnforcer
             if (cutout) m.EnableKeyword("CUTOUT");
             else m.DisableKeyword("CUTOUT");
 
-            // 2 is back-face culling in Unity's CullMode.
-            m.SetFloat("_Cull", 2f);
+            m.SetFloat("_Cull", (float)UnityEngine.Rendering.CullMode.Back);
 
             return m;
         }

@@ -225,6 +225,8 @@ namespace UnityEngine.Rendering
 {
     public enum IndexFormat { UInt16, UInt32 }
 
+    public enum CullMode { Off, Front, Back }
+
     public enum ShadowCastingMode { On }
 }
 
