@@ -225,7 +225,7 @@ namespace UnityEngine.Rendering
 {
     public enum IndexFormat { UInt16, UInt32 }
 
-    public enum CullMode { Off, Front, Back }
+    public enum CullMode { Back = 2 }
 
     public enum ShadowCastingMode { On }
 }
